@@ -336,6 +336,17 @@ namespace Siemens.Welrator.Hmi.Utah.GraphX
 					doc.Text = e.Object.DisplayNameLocalized;
 			}
 		}	
+
+		private void OnDeletedScreen(object sender, HmiObjectEventArgs e)
+		{
+			// Like OnRenamedScreen, only screens are handled: the open view of a deleted screen is closed.
+			IHmiObject hmiObject = e.Object;
+			if (hmiObject != null && (TypeResolver.IsScreen(hmiObject.HmiType) || TypeResolver.IsPopupScreen(hmiObject.HmiType)))
+			{
+				if (documents != null && documents.ContainsKey(hmiObject.Id))
+					FreeOpenScreen(hmiObject.Id);
+			}
+		}
 		#endregion // event handlers		
 		#region other methods
 		private void FreeOpenScreen(Guid id)
