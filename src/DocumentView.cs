@@ -1066,8 +1066,7 @@ namespace Siemens.Welrator.Hmi.Utah.GraphX
             // Saving the object index here is what ReplaceString relies on later.
             this.currentObjectIndex      = position.CurrentObjectIndex;
             this.currentPropertyIndex    = position.CurrentPropertyIndex;
-            this.currentStringPosition   = position.CurrentPropertyIndex;   //HighLightString() is not effect,so temporaryly we only need to set 
-            //this.currentStringPosition has no problem there;if HighLightString() is finished in the future, then this.currentStringPosition should be directly forwarded to position.CurrentPropertyIndex
+            this.currentStringPosition   = position.CurrentStringPosition;   // the string offset, handed back by SearchStartPosition
 
             ISelectionService selectionService = DesignerHost.GetService(typeof(ISelectionService)) as ISelectionService;
             // Bounds-checked, because the list may have been rebuilt since the position was
