@@ -174,6 +174,13 @@ namespace Siemens.Welrator.Hmi.Utah.Framework
             DeviceTypes.Register(typeof(AnyDevice), "Pclite_V1", Append(graphics, screens, popups));
         }
 
+        /// <summary>Switches the user interface language and tells the snap-ins.</summary>
+        public void ChangeCulture(System.Globalization.CultureInfo culture)
+        {
+            System.Threading.Thread.CurrentThread.CurrentUICulture = culture;
+            Events.Raise("CultureChanged", this, new HmiObjectEventArgs(null));
+        }
+
         private static string[] Append(string[] list, params string[] more)
         {
             var all = new List<string>(list);
