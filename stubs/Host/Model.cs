@@ -272,8 +272,9 @@ namespace Siemens.Welrator.Hmi.Utah.GraphX
         public void SuspendEvents() => suspended++;
         public void ResumeEvents() => suspended--;
 
-        /// <summary>The device type named by ScreenDeviceType.</summary>
-        public override Type GetDeviceType()
+        /// <summary>The device type the screen was made for, named by ScreenDeviceType (as an
+        /// IHmiObject it answers the type of the device it belongs to).</summary>
+        Type IHmiScreen.GetDeviceType()
         {
             foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
             {
