@@ -88,8 +88,8 @@ namespace Siemens.Welrator.Hmi.Utah.Example
             var screens = args.Length == 0 ? new[] { sample.Start } : args.Select(name => sample.Project.Objects.OfType<HmiScreen>().First(s => s.Name == name));
             foreach (HmiScreen screen in screens)
                 ((ICommandTarget)snapIn).OnCommand(null, new ObjectEditCommandArgs(screen));
+            context.Window.FormClosing += (s, e) => snapIn.Detach(false);
             Application.Run(context.Window);
-            snapIn.Detach(false);
         }
     }
 }

@@ -364,6 +364,9 @@ namespace Siemens.Welrator.Hmi.Utah.Framework.Resources
                     resources.Remove(entry.Key);
             if (resource is EditFrame page && Pages.TabPages.Contains(page))
             {
+                // Under Mono removing the page that holds the focus makes the tab control fail.
+                if (ActiveControl != null && page.Contains(ActiveControl))
+                    ActiveControl = Pages;
                 Pages.TabPages.Remove(page);
                 if (Pages.TabCount == 0)
                     OnPageSelected();

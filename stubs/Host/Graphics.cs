@@ -348,16 +348,35 @@ namespace Siemens.Welrator.Hmi.Utah.GraphX.GraphXManager
         {
         }
 
-        /// <summary>Draws the control into an image of the given size.</summary>
+        /// <summary>Draws the control with its children into an image of the given size.</summary>
         public Image GetZoomedImage(Control content, Size size)
         {
             using (var full = new Bitmap(Math.Max(1, content.Width), Math.Max(1, content.Height)))
             {
-                content.DrawToBitmap(full, new Rectangle(Point.Empty, full.Size));
+                using (Graphics g = Graphics.FromImage(full))
+                    Draw(content, g, Point.Empty);
                 var image = new Bitmap(Math.Max(1, size.Width), Math.Max(1, size.Height));
                 using (Graphics g = Graphics.FromImage(image))
                     g.DrawImage(full, new Rectangle(Point.Empty, image.Size));
                 return image;
+            }
+        }
+
+        // Mono's DrawToBitmap leaves the children out, so each one is drawn at its place.
+        private static void Draw(Control control, Graphics g, Point at)
+        {
+            if (control.Width <= 0 || control.Height <= 0)
+                return;
+            using (var part = new Bitmap(control.Width, control.Height))
+            {
+                control.DrawToBitmap(part, new Rectangle(Point.Empty, part.Size));
+                g.DrawImage(part, at);
+            }
+            for (int i = control.Controls.Count - 1; i >= 0; i--)
+            {
+                Control child = control.Controls[i];
+                if (child.Visible)
+                    Draw(child, g, new Point(at.X + child.Left, at.Y + child.Top));
             }
         }
     }
