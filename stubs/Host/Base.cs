@@ -74,8 +74,6 @@ namespace Siemens.Welrator.Hmi.Utah.Common.Base
             return targets;
         }
 
-        public bool Contains(Delegate handler) => handlers.Contains(handler);
-
         public void Raise(object sender, EventArgs e)
         {
             foreach (Delegate handler in handlers.ToArray())
@@ -142,14 +140,12 @@ namespace Siemens.Welrator.Hmi.Utah.Common.Base
 
     public class ObjectRenamedEventArgs : HmiObjectEventArgs
     {
-        public ObjectRenamedEventArgs(IHmiObject hmiObject, string oldName) : base(hmiObject)
+        public ObjectRenamedEventArgs(IHmiObject hmiObject) : base(hmiObject)
         {
             Handle = new HmiObjectHandle(hmiObject.Id, hmiObject.HmiType);
-            OldName = oldName;
         }
 
         public HmiObjectHandle Handle { get; }
-        public string OldName { get; }
     }
 
     public delegate void ObjectRenamedEventHandler(object sender, ObjectRenamedEventArgs e);
@@ -281,11 +277,9 @@ namespace Siemens.Welrator.Hmi.Utah.Common.Base
         public MultiLanguageString(string resourceId, Type owner)
         {
             ResourceID = resourceId;
-            Owner = owner;
         }
 
         public string ResourceID { get; }
-        public Type Owner { get; }
     }
 
     public class UtahScrollableControl : ScrollableControl

@@ -433,12 +433,14 @@ namespace Siemens.Welrator.Hmi.Utah.GraphX.GraphXEditor
 
         public UtahContextMenuService ContextMenuService { get; private set; }
         public List<Type> InterestedSubsystems { get; } = new List<Type>();
-        public IResourceManager UpdatedResources { get; private set; }
         public bool AskUserOnDragDrop { get; private set; }
 
         public bool IsInterestedSubsystem(Type snapInType) => InterestedSubsystems.Contains(snapInType);
 
-        public void UpdateResources(IResourceManager resourceManager, bool flag) => UpdatedResources = resourceManager;
+        /// <summary>The stand-in has no menu or tool bar resources to refresh.</summary>
+        public void UpdateResources(IResourceManager resourceManager, bool flag)
+        {
+        }
 
         public void AskUserWhenDragDroppingOnScreen() => AskUserOnDragDrop = true;
 

@@ -86,9 +86,8 @@ namespace Siemens.Welrator.Hmi.Utah.Model
 
         public void Rename(string newName)
         {
-            string oldName = Name;
             Name = newName;
-            Raise("ObjectRenamed", new ObjectRenamedEventArgs(this, oldName));
+            Raise("ObjectRenamed", new ObjectRenamedEventArgs(this));
         }
 
         public void Delete()
@@ -164,13 +163,13 @@ namespace Siemens.Welrator.Hmi.Utah.Model
         public Type DeviceType
         {
             get { return deviceType; }
-            set { deviceType = value; Raise("DeviceSizeChanged", new DeviceTypeChangeEventArgs(this)); }
+            set { deviceType = value; Raise("DeviceSizeChanged", new DeviceTypeChangeEventArgs()); }
         }
 
         public Size ScreenSize
         {
             get { return screenSize; }
-            set { screenSize = value; Raise("DeviceSizeChanged", new DeviceTypeChangeEventArgs(this)); }
+            set { screenSize = value; Raise("DeviceSizeChanged", new DeviceTypeChangeEventArgs()); }
         }
 
         public IDeviceTypeInfo GetDeviceTypeInfo() =>
@@ -372,12 +371,6 @@ namespace Siemens.Welrator.Hmi.Utah.Device
 
     public class DeviceTypeChangeEventArgs : EventArgs
     {
-        public DeviceTypeChangeEventArgs(IHmiDevice device)
-        {
-            Device = device;
-        }
-
-        public IHmiDevice Device { get; }
     }
 
     public delegate void DeviceTypeChangeEventHandler(object sender, DeviceTypeChangeEventArgs e);

@@ -169,10 +169,7 @@ namespace Siemens.Welrator.Hmi.Utah.Common.Services
     {
         public StringSetEventArgs(string text)
         {
-            Text = text;
         }
-
-        public string Text { get; }
     }
 
     public delegate void StringSetEventHandler(object sender, StringSetEventArgs e);
