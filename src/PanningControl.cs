@@ -144,6 +144,7 @@ namespace Siemens.Welrator.Hmi.Utah.GraphX
             }
 
             Creator = null;
+            base.Dispose(disposing);
         }
 
         /// <summary>
@@ -256,7 +257,8 @@ namespace Siemens.Welrator.Hmi.Utah.GraphX
             if (State != MovingState.finished)
             {
                 base.OnPaint(e);
-                e.Graphics.DrawRectangle(new Pen(Color.Black, 2), DisplayRectangle);
+                using (Pen border = new Pen(Color.Black, 2))
+                    e.Graphics.DrawRectangle(border, DisplayRectangle);
                 // Clear paints over the border drawn just before, so only the background and
                 // screen shot remain.
                 e.Graphics.Clear(Color.LightGray);
@@ -265,7 +267,7 @@ namespace Siemens.Welrator.Hmi.Utah.GraphX
                 if (backgroundImage != null) e.Graphics.DrawImage(backgroundImage, ClientRectangle);
 
                 if (RahmenSichtbarerBereich != null)
-                    RahmenSichtbarerBereich.MoveTo(Point.Empty);
+                    RahmenSichtbarerBereich.MoveTo(null);
             }
         }
 

@@ -77,9 +77,10 @@ namespace Siemens.Welrator.Hmi.Utah.GraphX
         /// </summary>
         public void Dispose()
         {
-            // Drawing the reversible frame again at the same place removes it; calling this twice
-            // draws it back.
-            ControlPaint.DrawReversibleFrame(boundsOnScreen, frameColor, FrameStyle.Dashed);
+            // Drawing the reversible frame again at the same place removes it; a frame that is not
+            // drawn is left alone.
+            if (!notYetDrawn)
+                ControlPaint.DrawReversibleFrame(boundsOnScreen, frameColor, FrameStyle.Dashed);
             notYetDrawn = true;
         }
 
@@ -121,13 +122,13 @@ namespace Siemens.Welrator.Hmi.Utah.GraphX
         /// <summary>
         /// Moves the frame to the given location on the panning control and redraws it.
         /// </summary>
-        /// <param name="loc">New location; Point.Empty only redraws the frame</param>
-        internal void MoveTo(Point loc)
+        /// <param name="loc">New location; null only redraws the frame</param>
+        internal void MoveTo(Point? loc)
         {
             // two iterations needed for movement to be done: 
             // once to erase the old one and a second time to draw the frame again
 
-            if ((loc != Point.Empty) && (!notYetDrawn))
+            if ((loc != null) && (!notYetDrawn))
             {
                 // Erase the old frame before moving; the draw at the end shows it at the new
                 // place.
@@ -138,14 +139,14 @@ namespace Siemens.Welrator.Hmi.Utah.GraphX
 
                 // left or bottom shift initialized previously by SetMyBounds()
                 // safekeep panning content within the bearings of parental object
-                Point loc2 = loc;
+                Point loc2 = loc.Value;
                 // The frame is kept at least 2 pixels inside the miniature on each side.
                 if (loc2.X <= 2) loc2.X = 2;
                 else if (loc2.X + boundsOnPanningControl.Width >= mother.ClientSize.Width - 2)
-                    loc2.X = Math.Max(2, mother.ClientSize.Width - boundsOnPanningControl.Width);
+                    loc2.X = Math.Max(2, mother.ClientSize.Width - boundsOnPanningControl.Width - 2);
                 if (loc2.Y <= 2) loc2.Y = 2;
                 else if (loc2.Y + boundsOnPanningControl.Height >= mother.ClientSize.Height - 2)
-                    loc2.Y = Math.Max(2, mother.ClientSize.Height - boundsOnPanningControl.Height);
+                    loc2.Y = Math.Max(2, mother.ClientSize.Height - boundsOnPanningControl.Height - 2);
 
                 // The same shift is applied to both rectangles so they stay in step.
                 int shiftXAmount = boundsOnPanningControl.X - loc2.X;

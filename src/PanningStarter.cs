@@ -68,7 +68,7 @@ namespace Siemens.Welrator.Hmi.Utah.GraphX
             Rectangle tmpRect = new Rectangle(this.creator.Content.ClientRectangle.Width + 2, this.creator.Content.ClientRectangle.Height + 2, this.creator.Content.Bounds.Width - this.creator.Content.ClientSize.Width - 4, this.creator.Content.Bounds.Height - this.creator.Content.ClientSize.Height - 4);
             // The rectangle is relative to the content, so it goes through screen coordinates into
             // the parent's client coordinates.
-            this.Bounds = this.Parent.RectangleToClient(this.RectangleToScreen(tmpRect));
+            this.Bounds = this.Parent.RectangleToClient(this.creator.Content.RectangleToScreen(tmpRect));
             this.BackColor = Colors.GridCellReadOnlyForeground;
             // shall it appear in the same way as the vertical scroll bar button
             ResourceManager resources = new ResourceManager("Siemens.Welrator.Hmi.Utah.Common.UI.ScrollControl.ScrollControl", UtahTypeResolver.Resolve(".Common.UI.ScrollControl.ScrollControl", null).Assembly);
@@ -174,6 +174,7 @@ namespace Siemens.Welrator.Hmi.Utah.GraphX
             // access to outside-created instance shall be destroyed
             this.creator = null ;
             this.myIsDisposed = true;
+            base.Dispose(disposing);
         }
 
         /// <summary>
@@ -212,8 +213,7 @@ namespace Siemens.Welrator.Hmi.Utah.GraphX
 
                 // Same geometry as in the constructor, recomputed for the new content size.
                 Rectangle tmpRect = new Rectangle(this.creator.Content.ClientRectangle.Width + 2, this.creator.Content.ClientRectangle.Height + 2, this.creator.Content.Bounds.Width - this.creator.Content.ClientSize.Width - 4, this.creator.Content.Bounds.Height - this.creator.Content.ClientSize.Height - 4);
-                // Unlike the constructor, converts from content coordinates, which is correct
-                // after the starter has moved.
+                // As in the constructor, converts from content coordinates.
                 this.Bounds = this.Parent.RectangleToClient(this.creator.Content.RectangleToScreen(tmpRect));
 
                 if (zoomable != null)
@@ -274,6 +274,7 @@ namespace Siemens.Welrator.Hmi.Utah.GraphX
                         gScreen.ScaleTransform(1 / zoomable.ZoomFactor, 1 / zoomable.ZoomFactor);
                         Rectangle.Truncate(screenRegion.GetBounds(gScreen));
                         gScreen.Dispose();
+                        screenRegion.Dispose();
                     }
 
                     Rectangle clientRect = content.DisplayRectangle;

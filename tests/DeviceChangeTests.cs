@@ -46,8 +46,9 @@ namespace Siemens.Welrator.Hmi.Utah.GraphX.Tests
                 Assert.Equal(new Size(1200, 900), rebuilt.DesHostCtrl.Size);
                 foreach (IDesignerHost designer in start.DesignerHosts)
                     Assert.NotNull(designer.GetService(typeof(IMenuCommandService)));
-                var starter = rebuilt.Parent.Controls.OfType<PanningStarter>().Single(s => host.Context.Help.IsRegistered(s));
+                var starter = rebuilt.Parent.Controls.OfType<PanningStarter>().Single();
                 Assert.True(starter.Visible);
+                Assert.True(host.Context.Help.IsRegistered(starter));
                 Assert.Equal(searchable, ((IFindReplaceGeneral)start).TotalObjectCount);
 
                 Assert.Same(oldDetails, TestHost.DeviceView(details));
