@@ -965,7 +965,21 @@ namespace Siemens.Welrator.Hmi.Utah.GraphX
 													IResource resource = ResourceManager.CreateResource(hmiObject.Id.ToString(), ResourceType.Design, null, GetType());
 													if (resource != null)
 													{
-														DocumentView dView = new DocumentView(this, template, (IEditFrame)resource);
+														DocumentView dView;
+														try
+														{
+															dView = new DocumentView(this, template, (IEditFrame)resource);
+														}
+														catch (OutOfMemoryException)
+														{
+															throw;
+														}
+														catch (Exception)
+														{
+															// As for a screen, the half-built editor frame does not stay open.
+															resource.Release();
+															throw;
+														}
 														if (dView != null)
 														{
 															documents.Add(((IHmiObject)template).Id, dView);															
