@@ -970,11 +970,7 @@ namespace Siemens.Welrator.Hmi.Utah.GraphX
 														{
 															dView = new DocumentView(this, template, (IEditFrame)resource);
 														}
-														catch (OutOfMemoryException)
-														{
-															throw;
-														}
-														catch (Exception)
+														catch
 														{
 															// As for a screen, the half-built editor frame does not stay open.
 															resource.Release();

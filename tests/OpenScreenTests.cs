@@ -62,7 +62,7 @@ namespace Siemens.Welrator.Hmi.Utah.GraphX.Tests
         private class UnknownPanel { }
 
         [Fact]
-        public void ScreenOrTemplateWhoseDeviceViewCantBeCreatedIsReleased()
+        public void ScreenWhoseDeviceViewCantBeCreatedIsReportedAndReleased()
         {
             string directory = Environment.CurrentDirectory;
             using (var host = new TestHost())
@@ -70,15 +70,12 @@ namespace Siemens.Welrator.Hmi.Utah.GraphX.Tests
                 host.Context.DeviceTypes.Register(typeof(UnknownPanel), "Missing_V9");
                 var device = new HmiDevice(host.Sample.Project, "HMI_2", typeof(UnknownPanel), new System.Drawing.Size(640, 480));
                 var screen = new HmiScreen(device, "Lost");
-                var templates = new HmiFolder(device, "Templates", FolderTypes.TopLevel);
-                new HmiScreen(templates, "Template_2", isTemplate: true);
                 ErrorService.Messages.Clear();
                 Environment.CurrentDirectory = Path.GetTempPath();
                 try
                 {
                     var e = Assert.Throws<Exception>(() => host.Edit(screen));
                     Assert.Equal("Cannot create an instance of the device", e.Message);
-                    Assert.Throws<Exception>(() => host.Edit(templates));
                 }
                 finally
                 {

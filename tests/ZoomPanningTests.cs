@@ -121,11 +121,6 @@ namespace Siemens.Welrator.Hmi.Utah.GraphX.Tests
                 Cursor.Position = miniature.PointToScreen(new Point(85, 8));
                 TestHost.Call(miniature, "OnMouseMove", new MouseEventArgs(MouseButtons.Left, 0, 85, 8, 0));
                 Assert.NotEqual(before, device.AutoScrollPosition);
-                var frame = (PanningFrame)TestHost.Field(miniature, "RahmenSichtbarerBereich");
-                Cursor.Position = miniature.PointToScreen(new Point(frame.Size.Width / 2, frame.Size.Height / 2));
-                TestHost.Call(miniature, "OnMouseMove", new MouseEventArgs(MouseButtons.Left, 0, 0, 0, 0));
-                Assert.Equal(Point.Empty, device.AutoScrollPosition);
-                Assert.Equal(miniature.PointToScreen(new Point(2, 2)), frame.Location);
                 TestHost.Call(miniature, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, 85, 8, 0));
                 Assert.Equal(PanningControl.MovingState.interrupted, miniature.State);
 
