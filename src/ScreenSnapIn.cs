@@ -101,10 +101,10 @@ namespace Siemens.Welrator.Hmi.Utah.GraphX
 					viewsel.Targets += new ViewSelectedEventHandler(OnViewSelectedEvent);
 				}
 
-                IGlobalSelectionService IGSel = (IGlobalSelectionService)Context.GetService(typeof(IGlobalSelectionService));
-                if (IGSel != null)
+                IGlobalSelectionService globalSelectionService = (IGlobalSelectionService)Context.GetService(typeof(IGlobalSelectionService));
+                if (globalSelectionService != null)
                 {
-                    IGSel.SelectionChanging += new System.EventHandler(this.OnSelectionChanging);
+                    globalSelectionService.SelectionChanging += new System.EventHandler(this.OnSelectionChanging);
                 }
                 EventManager["ProjectClosed"].Targets += new HmiObjectEventHandler(OnProjectClosed);
 				EventManager["DeviceSizeChanged"].Targets += new DeviceTypeChangeEventHandler(OnDeviceTypeChanged);
@@ -169,10 +169,10 @@ namespace Siemens.Welrator.Hmi.Utah.GraphX
 				EventManager["ProjectClosed"].Targets -= new HmiObjectEventHandler(OnProjectClosed);
 				EventManager["DeviceSizeChanged"].Targets -= new DeviceTypeChangeEventHandler(OnDeviceTypeChanged);
 
-				IGlobalSelectionService IGSel = (IGlobalSelectionService)Context.GetService(typeof(IGlobalSelectionService));
-				if (IGSel != null)
+				IGlobalSelectionService globalSelectionService = (IGlobalSelectionService)Context.GetService(typeof(IGlobalSelectionService));
+				if (globalSelectionService != null)
 				{
-					IGSel.SelectionChanging -= new System.EventHandler(this.OnSelectionChanging);
+					globalSelectionService.SelectionChanging -= new System.EventHandler(this.OnSelectionChanging);
 				}
 			
 				// The create flag is false here, so teardown never registers the global event just
@@ -415,9 +415,9 @@ namespace Siemens.Welrator.Hmi.Utah.GraphX
 							dView.UpdateDeviceIfNeeded();
 							iView.Control.Visible = true;
 							// activate the designer host			
-							IDesignerHost host1 = iView.ServiceProvider.GetService(typeof(IDesignerHost)) as IDesignerHost;
-							if (host1 != null)
-								host1.Activate();
+							IDesignerHost designerHost = iView.ServiceProvider.GetService(typeof(IDesignerHost)) as IDesignerHost;
+							if (designerHost != null)
+								designerHost.Activate();
 						}
 					}
 					else
@@ -1026,18 +1026,18 @@ namespace Siemens.Welrator.Hmi.Utah.GraphX
 						tHmiType == TypeResolver.YValueAxis ||
 						tHmiType == TypeResolver.TableColumn)
 					{
-						IHmiObject or;
+						IHmiObject itemToSelect;
 						if (tHmiType == TypeResolver.ScreenItem)
 						{
-							or = ((ObjectEditCommandArgs)args).ObjectToEdit.BaseHmiObject;										
+							itemToSelect = ((ObjectEditCommandArgs)args).ObjectToEdit.BaseHmiObject;										
 						}
 						else
 						{
 							HmiObjectHandle container = ((ObjectEditCommandArgs)args).ObjectToEdit.BaseHmiObject.Parent;
-							or = container.GetHmiBaseObject(Context);
+							itemToSelect = container.GetHmiBaseObject(Context);
 						}
 
-						if (or.SubType.ToString() == "Siemens.Welrator.Hmi.Utah.ScreenNavigation.NavigationButton")
+						if (itemToSelect.SubType.ToString() == "Siemens.Welrator.Hmi.Utah.ScreenNavigation.NavigationButton")
 						{
 							// Lookups by hmiObject.Id rely on hmiObject having been redirected to
 							// the owning screen above. If it was not redirected, doc is null and
@@ -1050,7 +1050,7 @@ namespace Siemens.Welrator.Hmi.Utah.GraphX
 									foreach (IComponent selectComponent in doc.DesignerHost.Container.Components)
 									{
 										// For each navigationcontrol also a navigationnode is created that have also the navigationcontrol type the same way
-										IUtahSite parentSite = (selectComponent as IComponent).Site as IUtahSite;
+										IUtahSite parentSite = selectComponent.Site as IUtahSite;
 										if (parentSite != null && selectComponent.GetType().Name == "NavigationControl" )
 										{
 											IProvideSubScreen iNavigationControl = selectComponent as IProvideSubScreen;
@@ -1059,19 +1059,19 @@ namespace Siemens.Welrator.Hmi.Utah.GraphX
 												// Navigation buttons live in the designer host of a
 												// subscreen, so the button is selected there. The
 												// outer NavigationControl is scrolled into view.
-												IDesignerHost clsSelector = iNavigationControl.SubScreenHost;											
+												IDesignerHost subScreenHost = iNavigationControl.SubScreenHost;											
 												doc.ScrollComponentIntoView(selectComponent);
 																							
-												ISelectionService cselector = clsSelector.GetService(typeof(ISelectionService)) as ISelectionService;
-												if (cselector == null)
+												ISelectionService subScreenSelector = subScreenHost.GetService(typeof(ISelectionService)) as ISelectionService;
+												if (subScreenSelector == null)
 													break;
-												foreach (IComponent subComponent in clsSelector.Container.Components)
+												foreach (IComponent subComponent in subScreenHost.Container.Components)
 												{
 													IUtahSite site = subComponent.Site as IUtahSite;
-													if (site != null && site.HmiObject == or)
+													if (site != null && site.HmiObject == itemToSelect)
 													{
 														ICollection selection = new IComponent[] {subComponent};
-														cselector.SetSelectedComponents(selection, SelectionTypes.Replace);
+														subScreenSelector.SetSelectedComponents(selection, SelectionTypes.Replace);
 														break;
 													}
 												}
@@ -1125,7 +1125,7 @@ namespace Siemens.Welrator.Hmi.Utah.GraphX
 									foreach (IComponent selectIComponent in doc.DesignerHost.Container.Components)
 									{
 										IUtahSite iCompSite = selectIComponent.Site as IUtahSite;
-										if (iCompSite != null && iCompSite.HmiObject == or)
+										if (iCompSite != null && iCompSite.HmiObject == itemToSelect)
 										{
 											IComponent[] components = null;
 											IGraphicComponent iComponent = selectIComponent as IGraphicComponent;
@@ -1232,8 +1232,7 @@ namespace Siemens.Welrator.Hmi.Utah.GraphX
                             // designer verb with ID n exists. For example, "123.UpdateCommandUI"
                             // is consumed only if verb 123 is registered.
                             string id = args.CommandID.Replace(".UpdateCommandUI", "");
-                            bool bIsNumber = Validator.IsNumber(id);
-                            if (bIsNumber)
+                            if (Validator.IsNumber(id))
                             {
                                 System.Globalization.NumberFormatInfo providerNFI = System.Globalization.NumberFormatInfo.CurrentInfo;
                                 foreach (DesignerVerb verb in UserInputResources.ContextMenuService.Verbs)
@@ -1364,10 +1363,10 @@ namespace Siemens.Welrator.Hmi.Utah.GraphX
             // caller is consuming it. Hosts without a screen-view root are skipped.
             foreach (DocumentView view in documents.Values)
             {
-                IScreenView screenViewflyOut = view.DesignerHost?.RootComponent as IScreenView;
-                if (screenViewflyOut != null)
+                IScreenView screenView = view.DesignerHost?.RootComponent as IScreenView;
+                if (screenView != null)
                 {
-                    screenViews.Add(screenViewflyOut);
+                    screenViews.Add(screenView);
                 }                
             }
             return screenViews;
@@ -1399,7 +1398,7 @@ namespace Siemens.Welrator.Hmi.Utah.GraphX
 									// stay open, but the list is still cleared below.
 									if (screen.IsTemplate || screen.IsOverView)
 									{
-										CloseEditFrame(((HmiScreen)screen).Device as IHmiDevice);
+										CloseEditFrame(screen.Device as IHmiDevice);
                                         break;
 									}
                                    
@@ -1427,7 +1426,7 @@ namespace Siemens.Welrator.Hmi.Utah.GraphX
 				{
 					try
 					{
-						IHmiDevice device = ((HmiScreen)doc.Screen as HmiScreen).Device as IHmiDevice;
+						IHmiDevice device = ((HmiScreen)doc.Screen).Device as IHmiDevice;
 						CloseEditFrame(device);
 						// Returning at once also avoids continuing to enumerate documents after
 						// the frames were closed.
@@ -1448,7 +1447,7 @@ namespace Siemens.Welrator.Hmi.Utah.GraphX
 
 			foreach (DocumentView doc in documentViews)
 			{
-				if (doc.Screen != null && doc.Screen == (IHmiScreen)screen)
+				if (doc.Screen != null && doc.Screen == screen)
 				{
 					IEditFrame frame = doc.Frame;
 					if (frame != null)
@@ -1467,7 +1466,7 @@ namespace Siemens.Welrator.Hmi.Utah.GraphX
 			{
 				if (doc.Screen != null)
 				{
-					hmiDevice = ((HmiScreen)doc.Screen as HmiScreen).Device as IHmiDevice;
+					hmiDevice = ((HmiScreen)doc.Screen).Device as IHmiDevice;
 					if (hmiDevice != null && hmiDevice == device)
 					{
 						IEditFrame frame = doc.Frame;
@@ -1516,11 +1515,11 @@ namespace Siemens.Welrator.Hmi.Utah.GraphX
 			IHmiDevice screenDevice = ((IHmiObject)doc.Screen).Device.BaseHmiObject as IHmiDevice;
 			Size devSize = screenDevice.ScreenSize;
 			Size screenSize = (Size)((IPropertyTable)doc.Screen)["ScreenDeviceSize"];
-			DeviceBase DB = ((IView)doc).Control as DeviceBase;
+			DeviceBase deviceView = ((IView)doc).Control as DeviceBase;
 
-			if (DB != null)
+			if (deviceView != null)
 			{
-				DisplayDeviceInfo screenInfo = DB.GetInfoStruct();
+				DisplayDeviceInfo screenInfo = deviceView.GetInfoStruct();
 
 				// When the control reports a size different from the stored screen size, that
 				// control size is used as the device size for the comparison.
@@ -1531,14 +1530,14 @@ namespace Siemens.Welrator.Hmi.Utah.GraphX
 			if (devSize != screenSize)
 				ret = true;
 
-			string geDeviceType = string.Empty; //ge.device
+			string deviceTypeName = string.Empty;
 			IDeviceTypeInfo infoDevice = screenDevice.GetDeviceTypeInfo();
 			if (infoDevice != null)
-				geDeviceType = infoDevice.InternalVersionAndName;
+				deviceTypeName = infoDevice.InternalVersionAndName;
 
 			// The control class name must equal the device's InternalVersionAndName. If the device
 			// has no type info, the empty string is compared and the result is always true.
-			if (geDeviceType != ((IView)doc).Control.GetType().Name)
+			if (deviceTypeName != ((IView)doc).Control.GetType().Name)
 				ret = true;
 
 			if (screenDevice.DeviceType.ToString() != doc.Screen.ScreenDeviceType)
