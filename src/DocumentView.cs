@@ -368,19 +368,19 @@ namespace Siemens.Welrator.Hmi.Utah.GraphX
             des = des ?? (IDesignerEventService)snapIn.Context.GetService(typeof(IDesignerEventService));
 
             // Both hosts go into the service provider. The casts assume both host controls exist.
-            IList lst = new ArrayList(2) { ((DesignerHostCtl)this.designerView.DesHostCtrl).DesignerHost, 
+            IList designerHosts = new ArrayList(2) { ((DesignerHostCtl)this.designerView.DesHostCtrl).DesignerHost, 
                                        ((DesignerHostCtl)this.designerView.DesHostCtrlOverview).DesignerHost };
             // The provider from the previous device is disposed before it is replaced.
             if (null != this.internalServiceProvider)
             {
-                IDisposable disp = this.internalServiceProvider as IDisposable;
+                IDisposable disp = this.internalServiceProvider;
                 if (null != disp)
                 {
                     disp.Dispose();
                 }
             }
 
-            this.internalServiceProvider = new SpecialServiceProvider(des, activeDesignerHost, lst);
+            this.internalServiceProvider = new SpecialServiceProvider(des, activeDesignerHost, designerHosts);
 
         }
 
@@ -784,7 +784,7 @@ namespace Siemens.Welrator.Hmi.Utah.GraphX
             // left without a designer.
             DeviceBase delDevBase = this.designerView;
 
-            Control parentCtrl = ((Control)this.designerView).Parent;
+            Control parentCtrl = this.designerView.Parent;
             try
             {
                 parentCtrl.SuspendLayout();
@@ -819,7 +819,7 @@ namespace Siemens.Welrator.Hmi.Utah.GraphX
                 this.designerView.Parent = parentCtrl;
 
                 // The Freezer object is created and then dropped without being disposed.
-                new Freezer((Control)delDevBase);
+                new Freezer(delDevBase);
 
                 delDevBase.Dispose();
                 delDevBase = null;
@@ -1108,11 +1108,10 @@ namespace Siemens.Welrator.Hmi.Utah.GraphX
                                 string replaceString = origString.Substring(0, position.CurrentStringPosition);
                                 replaceString += newString;
                                 replaceString += origString.Substring(position.CurrentStringPosition + length, origString.Length - position.CurrentStringPosition - length);
-                                CultureInfo ci = CultureInfo.CurrentCulture;
                                 // Writes through reflection so any component type that has the
                                 // property can be changed, with the current culture passed to the
                                 // binder.
-                                component.GetType().InvokeMember(strPropertyName, BindingFlags.SetProperty, null, component, new object[] { replaceString }, ci);
+                                component.GetType().InvokeMember(strPropertyName, BindingFlags.SetProperty, null, component, new object[] { replaceString }, CultureInfo.CurrentCulture);
                                 return true;
                             }
                         }
@@ -1174,8 +1173,7 @@ namespace Siemens.Welrator.Hmi.Utah.GraphX
             }
             else if (y.GetType().GetProperty("Bounds") != null)
             {
-                CultureInfo ci = CultureInfo.CurrentCulture;
-                object o = y.GetType().InvokeMember("Bounds", BindingFlags.GetProperty, null, y, new object[] { }, ci);
+                object o = y.GetType().InvokeMember("Bounds", BindingFlags.GetProperty, null, y, new object[] { }, CultureInfo.CurrentCulture);
                 if (null != o && o is Rectangle)
                 {
                     centerY = (Rectangle)o;
