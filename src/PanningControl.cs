@@ -186,16 +186,16 @@ namespace Siemens.Welrator.Hmi.Utah.GraphX
                     Point frameLoc = new Point(p.X - RahmenSichtbarerBereich.Size.Width / 2, p.Y - RahmenSichtbarerBereich.Size.Height / 2);
                     RahmenSichtbarerBereich.MoveTo(frameLoc);
 
-                    var uc = Creator.Content;
+                    var content = Creator.Content;
 
                     // Miniature coordinates scaled back to content pixels. Example: frame at x=20
                     // with factor 0.05 scrolls to 400.
-                    int x =  (int) (frameLoc.X / ScalingFactor) - Math.Max(uc.DisplayRectangle.X, 0);
-                    int y =   (int) (frameLoc.Y / ScalingFactor) - Math.Max(uc.DisplayRectangle.Y, 0);
+                    int x =  (int) (frameLoc.X / ScalingFactor) - Math.Max(content.DisplayRectangle.X, 0);
+                    int y =   (int) (frameLoc.Y / ScalingFactor) - Math.Max(content.DisplayRectangle.Y, 0);
 
-                    uc.AutoScrollPosition = new Point(x, y);
+                    content.AutoScrollPosition = new Point(x, y);
                     // Update repaints the content at once so scrolling follows the drag smoothly.
-                    uc.Update();
+                    content.Update();
                     State = MovingState.inProgress;
                     return;
                 }
@@ -217,18 +217,17 @@ namespace Siemens.Welrator.Hmi.Utah.GraphX
             {
                 if (ClientRectangle.Contains(p))
                 {
-                    PanningFrame bereichssymbol = RahmenSichtbarerBereich;
-                    Point frameLoc = new Point(p.X - bereichssymbol.Size.Width / 2, p.Y - bereichssymbol.Size.Height / 2);
-                    bereichssymbol.MoveTo(frameLoc);
+                    Point frameLoc = new Point(p.X - RahmenSichtbarerBereich.Size.Width / 2, p.Y - RahmenSichtbarerBereich.Size.Height / 2);
+                    RahmenSichtbarerBereich.MoveTo(frameLoc);
 
-                    var uc = Creator.Content;
+                    var content = Creator.Content;
 
 
-                    int x =   (int) (frameLoc.X / ScalingFactor) - Math.Max(uc.DisplayRectangle.X, 0);
-                    int y =    (int) (frameLoc.Y / ScalingFactor) - Math.Max(uc.DisplayRectangle.Y, 0);
+                    int x =   (int) (frameLoc.X / ScalingFactor) - Math.Max(content.DisplayRectangle.X, 0);
+                    int y =    (int) (frameLoc.Y / ScalingFactor) - Math.Max(content.DisplayRectangle.Y, 0);
 
-                    uc.AutoScrollPosition = new Point( x ,  y );
-                    uc.Update();
+                    content.AutoScrollPosition = new Point( x ,  y );
+                    content.Update();
 
                     State = MovingState.inProgress;
                 }
@@ -311,26 +310,26 @@ namespace Siemens.Welrator.Hmi.Utah.GraphX
         /// <summary>
         /// Creates the background image from a screen shot of the content at zoom factor 1.
         /// </summary>
-        public void MakeBackground(UtahScrollableControl db, IContext ctx)
+        public void MakeBackground(UtahScrollableControl content, IContext ctx)
         {
             float zoom = 1.0f;
-            IZooming zoomableTmp = this.Creator as IZooming;
+            IZooming zoomable = this.Creator as IZooming;
             // The screen shot is always taken at zoom 1, so the miniature shows the unzoomed
             // content; the zoom is restored afterwards.
-            if ((zoomableTmp != null) && (zoomableTmp.ZoomFactor != 1.0f))
+            if ((zoomable != null) && (zoomable.ZoomFactor != 1.0f))
             {
-                zoom = zoomableTmp.ZoomFactor;
-                zoomableTmp.ZoomFactor = 1.0f;
+                zoom = zoomable.ZoomFactor;
+                zoomable.ZoomFactor = 1.0f;
             }
-            ScreenShot aScreen = new ScreenShot(ctx);
-            if (aScreen != null)
+            ScreenShot screenShot = new ScreenShot(ctx);
+            if (screenShot != null)
 
                 // resizons without changing bmp.ratio: use scaling factor
                 // no need to  consider : Pen myBorder, scaleFctX, scaleFctY
-                backgroundImage = aScreen.GetZoomedImage(db, this.Size);
-            if ((zoomableTmp != null) && (zoom != 1.0f))
+                backgroundImage = screenShot.GetZoomedImage(content, this.Size);
+            if ((zoomable != null) && (zoom != 1.0f))
             {
-                zoomableTmp.ZoomFactor = zoom;
+                zoomable.ZoomFactor = zoom;
             }
 
         }

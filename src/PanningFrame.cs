@@ -91,13 +91,13 @@ namespace Siemens.Welrator.Hmi.Utah.GraphX
         /// </summary>
         private void SetMyBounds()
         {
-            Control comprisals = mother.Creator.Content;
+            Control content = mother.Creator.Content;
 
             // take on boundary values
-            int x = (int) (comprisals.DisplayRectangle.X * mother.ScalingFactor);
-            int y = (int) (comprisals.DisplayRectangle.Y * mother.ScalingFactor);
-            int width = (int)(comprisals.DisplayRectangle.Width * mother.ScalingFactor);
-            int height = (int) (comprisals.DisplayRectangle.Height * mother.ScalingFactor);
+            int x = (int) (content.DisplayRectangle.X * mother.ScalingFactor);
+            int y = (int) (content.DisplayRectangle.Y * mother.ScalingFactor);
+            int width = (int)(content.DisplayRectangle.Width * mother.ScalingFactor);
+            int height = (int) (content.DisplayRectangle.Height * mother.ScalingFactor);
 
 
             // DisplayRectangle.X is 0 or negative when scrolled; within 2 pixels of the origin the
@@ -139,18 +139,18 @@ namespace Siemens.Welrator.Hmi.Utah.GraphX
 
                 // left or bottom shift initialized previously by SetMyBounds()
                 // safekeep panning content within the bearings of parental object
-                Point loc2 = loc.Value;
+                Point newLoc = loc.Value;
                 // The frame is kept at least 2 pixels inside the miniature on each side.
-                if (loc2.X <= 2) loc2.X = 2;
-                else if (loc2.X + boundsOnPanningControl.Width >= mother.ClientSize.Width - 2)
-                    loc2.X = Math.Max(2, mother.ClientSize.Width - boundsOnPanningControl.Width - 2);
-                if (loc2.Y <= 2) loc2.Y = 2;
-                else if (loc2.Y + boundsOnPanningControl.Height >= mother.ClientSize.Height - 2)
-                    loc2.Y = Math.Max(2, mother.ClientSize.Height - boundsOnPanningControl.Height - 2);
+                if (newLoc.X <= 2) newLoc.X = 2;
+                else if (newLoc.X + boundsOnPanningControl.Width >= mother.ClientSize.Width - 2)
+                    newLoc.X = Math.Max(2, mother.ClientSize.Width - boundsOnPanningControl.Width - 2);
+                if (newLoc.Y <= 2) newLoc.Y = 2;
+                else if (newLoc.Y + boundsOnPanningControl.Height >= mother.ClientSize.Height - 2)
+                    newLoc.Y = Math.Max(2, mother.ClientSize.Height - boundsOnPanningControl.Height - 2);
 
                 // The same shift is applied to both rectangles so they stay in step.
-                int shiftXAmount = boundsOnPanningControl.X - loc2.X;
-                int shiftYAmount = boundsOnPanningControl.Y - loc2.Y;
+                int shiftXAmount = boundsOnPanningControl.X - newLoc.X;
+                int shiftYAmount = boundsOnPanningControl.Y - newLoc.Y;
                 boundsOnScreen.X -= shiftXAmount;
                 boundsOnScreen.Y -= shiftYAmount;
                 boundsOnPanningControl.X -= shiftXAmount;

@@ -65,10 +65,10 @@ namespace Siemens.Welrator.Hmi.Utah.GraphX
             // The corner square lies right of and below the client area; the size is the
             // scroll-bar thickness minus a 2-pixel margin on each side. Example: bounds 500x400
             // with client 483x383 gives a 13x13 square at (485, 385).
-            Rectangle tmpRect = new Rectangle(this.creator.Content.ClientRectangle.Width + 2, this.creator.Content.ClientRectangle.Height + 2, this.creator.Content.Bounds.Width - this.creator.Content.ClientSize.Width - 4, this.creator.Content.Bounds.Height - this.creator.Content.ClientSize.Height - 4);
+            Rectangle corner = new Rectangle(this.creator.Content.ClientRectangle.Width + 2, this.creator.Content.ClientRectangle.Height + 2, this.creator.Content.Bounds.Width - this.creator.Content.ClientSize.Width - 4, this.creator.Content.Bounds.Height - this.creator.Content.ClientSize.Height - 4);
             // The rectangle is relative to the content, so it goes through screen coordinates into
             // the parent's client coordinates.
-            this.Bounds = this.Parent.RectangleToClient(this.creator.Content.RectangleToScreen(tmpRect));
+            this.Bounds = this.Parent.RectangleToClient(this.creator.Content.RectangleToScreen(corner));
             this.BackColor = Colors.GridCellReadOnlyForeground;
             // shall it appear in the same way as the vertical scroll bar button
             ResourceManager resources = new ResourceManager("Siemens.Welrator.Hmi.Utah.Common.UI.ScrollControl.ScrollControl", UtahTypeResolver.Resolve(".Common.UI.ScrollControl.ScrollControl", null).Assembly);
@@ -212,9 +212,9 @@ namespace Siemens.Welrator.Hmi.Utah.GraphX
                 }
 
                 // Same geometry as in the constructor, recomputed for the new content size.
-                Rectangle tmpRect = new Rectangle(this.creator.Content.ClientRectangle.Width + 2, this.creator.Content.ClientRectangle.Height + 2, this.creator.Content.Bounds.Width - this.creator.Content.ClientSize.Width - 4, this.creator.Content.Bounds.Height - this.creator.Content.ClientSize.Height - 4);
+                Rectangle corner = new Rectangle(this.creator.Content.ClientRectangle.Width + 2, this.creator.Content.ClientRectangle.Height + 2, this.creator.Content.Bounds.Width - this.creator.Content.ClientSize.Width - 4, this.creator.Content.Bounds.Height - this.creator.Content.ClientSize.Height - 4);
                 // As in the constructor, converts from content coordinates.
-                this.Bounds = this.Parent.RectangleToClient(this.creator.Content.RectangleToScreen(tmpRect));
+                this.Bounds = this.Parent.RectangleToClient(this.creator.Content.RectangleToScreen(corner));
 
                 if (zoomable != null)
                 {
@@ -256,14 +256,13 @@ namespace Siemens.Welrator.Hmi.Utah.GraphX
                 Point scrollbarPos = content.AutoScrollPosition;
                 // The screen shot must show the content from its origin, so scrolling is reset and
                 // restored afterwards.
-                content.AutoScrollPosition = new Point(0, 0);
+                content.AutoScrollPosition = Point.Empty;
 
                 // capture screenshot only for better performance
                 // overlay has same size than content
-                Control Parent = this.creator.Content.Parent;
-                if (Parent != null)
+                Control contentParent = this.creator.Content.Parent;
+                if (contentParent != null)
                 {
-                    Rectangle contentScn = content.Bounds;
                     IZooming zoomable = this.creator as IZooming;
                     if ((zoomable != null) && (zoomable.ZoomFactor != 1.0f))
                     {
@@ -280,8 +279,8 @@ namespace Siemens.Welrator.Hmi.Utah.GraphX
                     Rectangle clientRect = content.DisplayRectangle;
                     // The index is kept so the content gets its old z-order back; docking layout
                     // depends on it.
-                    int idxInParent = Parent.Controls.IndexOf(content);
-                    Parent.Controls.Remove(content);  // to avoid getting two outputs at the same children -> mouse deadlock through WidgetPadContainer             
+                    int idxInParent = contentParent.Controls.IndexOf(content);
+                    contentParent.Controls.Remove(content);  // to avoid getting two outputs at the same children -> mouse deadlock through WidgetPadContainer             
                     // With Fill docking the new parent would resize the content and the bounds set
                     // next would be lost.
                     content.Dock = DockStyle.None;  // to no loose bounds assignment  -> wrong DisplayRectangle  
@@ -294,8 +293,8 @@ namespace Siemens.Welrator.Hmi.Utah.GraphX
                     // reparenting in reverse order.
                     frame.MakeBackground(content, this.creator.Context);    // screen shot of the content prior to core subject here: 
                     invisibleForm.Controls.Remove(content);
-                    Parent.Controls.Add(content);
-                    Parent.Controls.SetChildIndex(content, idxInParent);
+                    contentParent.Controls.Add(content);
+                    contentParent.Controls.SetChildIndex(content, idxInParent);
                     // Restoring Fill after re-adding lets the parent lay the content out as
                     // before.
                     content.Dock = DockStyle.Fill;  // back to standard, no further deteriorations
