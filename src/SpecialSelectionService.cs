@@ -143,16 +143,15 @@ namespace Siemens.Welrator.Hmi.Utah.GraphX
                 if (newHost != null && this.designerHosts.Contains(newHost) && this.activeHost != newHost)
                 {
                     this.activeHost = newHost;
-                    IServiceProvider provider = this.activeHost;
-                    if (provider != null)
+                    if (this.activeHost != null)
                     {
                         // A host can be active without offering a selection service. In that case
                         // the previous selection service stays wired even though activeHost has
                         // moved on.
-                        ISelectionService newSP = provider.GetService(typeof(ISelectionService)) as ISelectionService;
-                        if (newSP != null)
+                        ISelectionService newSelectionService = this.activeHost.GetService(typeof(ISelectionService)) as ISelectionService;
+                        if (newSelectionService != null)
                         {
-                            this.ChangeActiveSelectionService(newSP);
+                            this.ChangeActiveSelectionService(newSelectionService);
                         }
                     }
                 }

@@ -7,7 +7,7 @@ namespace Siemens.Welrator.Hmi.Utah.GraphX
     /// <summary>Class SpecialServiceProvider.</summary>
     public class SpecialServiceProvider : IServiceProvider, IDisposable
     {
-        private SpecialSelectionService sss = null;
+        private SpecialSelectionService selectionService = null;
 
         private IDesignerHost activeHost = null;
 
@@ -32,7 +32,7 @@ namespace Siemens.Welrator.Hmi.Utah.GraphX
             this.activeHost = activeHost;
             // The selection service subscribes to the same ActiveDesignerChanged event on its own.
             // It tracks switches independently of this provider's activeHost.
-            this.sss = new SpecialSelectionService(des, activeHost, this.designerHosts);
+            this.selectionService = new SpecialSelectionService(des, activeHost, this.designerHosts);
             // This handler is added after the selection service's handler, so for the same switch
             // it may run second.
             this.designerEventService.ActiveDesignerChanged += new ActiveDesignerEventHandler(this.OnActiveDesignerChanged);
@@ -57,7 +57,7 @@ namespace Siemens.Welrator.Hmi.Utah.GraphX
             {
                 // Callers always get the same shared selection object. A reference they keep stays
                 // valid across host switches.
-                return this.sss;
+                return this.selectionService;
             }
 
             // Every other service is looked up on the host that is active at call time. A result
@@ -71,7 +71,7 @@ namespace Siemens.Welrator.Hmi.Utah.GraphX
             // Dispose unsubscribes first and then disposes the shared selection service, which
             // removes its own subscriptions.
             this.designerEventService.ActiveDesignerChanged -= new ActiveDesignerEventHandler(this.OnActiveDesignerChanged);
-            ((IDisposable)this.sss)?.Dispose();
+            ((IDisposable)this.selectionService)?.Dispose();
         }
 
         /// <summary>Ons the active designer changed.</summary>
