@@ -1107,9 +1107,9 @@ namespace Siemens.Welrator.Hmi.Utah.GraphX
 												IScreenView itemView = null;
                                     
 												//Search the right designerhost
-												foreach (object designerHost in designerHosts)
+												foreach (IDesignerHost designerHost in designerHosts)
 												{
-													itemView = ((IDesignerHost)designerHost).RootComponent as IScreenView;
+													itemView = designerHost.RootComponent as IScreenView;
 													if (itemView != null && itemView.Name == hmiObject.Name)
 													{
 														itemView.Focus();
